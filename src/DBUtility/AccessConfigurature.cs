@@ -86,7 +86,7 @@ namespace BELVIDEX.RENVETRO.DBUtility
 
             List<string> tableNames = new List<string>();
 
-            restrictStr[1] = null;
+            restrictStr[2] = null;
             connection.Open();
             try
             {
@@ -152,17 +152,42 @@ namespace BELVIDEX.RENVETRO.DBUtility
 
         public void SaveConf(List<ArrayList> laList)
         {
-            throw new Exception("The method or operation is not implemented.");
+            listArrayList = laList;
+            DataTable confTable = new DataTable(srcTableName);
+            foreach (ArrayList arrayList in listArrayList)
+            {
+                while (confTable.Columns.Count < arrayList.Count)
+                {
+                    confTable.Columns.Add();
+                }
+                confTable.Rows.Add(arrayList.ToArray());
+            }
+            confTable.WriteXml(filePath, XmlWriteMode.WriteSchema);
         }
 
         public void SaveConf(GridView dgv)
         {
-            throw new Exception("The method or operation is not implemented.");
+            gridView = dgv;
+            List<ArrayList> laList = new List<ArrayList>();
+            foreach (GridViewRow row in gridView.Rows)
+            {
+                ArrayList arrayList = new ArrayList();
+                foreach (TableCell cell in row.Cells)
+                {
+                    arrayList.Add(cell.Text);
+                }
+                laList.Add(arrayList);
+            }
+            SaveConf(laList);
         }
 
         public void LoadConf(DropDownList tableSelectBox, GridView dgv)
         {
-            throw new Exception("The method or operation is not implemented.");
+            DataTable confTable = new DataTable();
+            confTable.ReadXml(filePath);
+            tableSelectBox.SelectedValue = "[" + confTable.TableName + "]";
+            dgv.DataSource = confTable;
+            dgv.DataBind();
         }
     }
 }
