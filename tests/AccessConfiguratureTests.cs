@@ -48,7 +48,8 @@ namespace BELVIDEX.RENVETRO.Tests
             try
             {
                 domain.DoCallBack(QueryNoSuchTableInAWebContext);
-                Assert.Equal(0, domain.GetData("tables"));
+                Assert.Contains("no such table: nosuch", (string)domain.GetData("tableError"));
+                Assert.Contains("no such table: nosuch", (string)domain.GetData("dataSetError"));
                 Assert.Contains("alert('数据库连接错误')", (string)domain.GetData("response"));
             }
             finally
@@ -62,7 +63,9 @@ namespace BELVIDEX.RENVETRO.Tests
             StringWriter writer = new StringWriter();
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(writer));
             AccessConfigurature conf = new AccessConfigurature(new string[] { "access.db" }, "conf.xml");
-            AppDomain.CurrentDomain.SetData("tables", conf.GetQueryResultDataSet("SELECT * FROM nosuch").Tables.Count);
+            AppDomain.CurrentDomain.SetData("tableError", Record.Exception(() => conf.GetQueryResultSet("SELECT * FROM nosuch")).Message);
+            Exception error = Record.Exception(() => conf.GetQueryResultDataSet("SELECT * FROM nosuch"));
+            AppDomain.CurrentDomain.SetData("dataSetError", error == null ? null : error.Message);
             AppDomain.CurrentDomain.SetData("response", writer.ToString());
         }
 

@@ -50,6 +50,7 @@ namespace BELVIDEX.RENVETRO.Tests
         [Fact]
         public void GetDataReaderReadsTheRows()
         {
+            Assert.ThrowsAny<Exception>(() => service.GetDataReader("SELECT FROM emp"));
             OracleDataReader reader = service.GetDataReader("SELECT id, name FROM emp WHERE id <= 2 ORDER BY id");
             List<string> names = new List<string>();
             while (reader.Read())
@@ -107,7 +108,8 @@ namespace BELVIDEX.RENVETRO.Tests
         [Fact]
         public void DownloadDataWritesTheBlobToTheFile()
         {
-            File.Delete("body.bin");
+            File.WriteAllBytes("body.bin", new byte[] { 1, 2, 3, 4, 5 });
+            Assert.False(service.DownloadData("SELECT body FROM docs WHERE id = 2", "body.bin"));
             Assert.True(service.DownloadData("SELECT body FROM docs WHERE id = 1", "body.bin"));
             Assert.Equal(new byte[] { 0x00, 0xFF, 0x10 }, File.ReadAllBytes("body.bin"));
         }

@@ -64,6 +64,7 @@ namespace BELVIDEX.RENVETRO.BusinessService
             }
             catch (Exception ex)
             {
+                oraConnection.Close();
                 throw ex;
             }
         }
@@ -230,15 +231,17 @@ namespace BELVIDEX.RENVETRO.BusinessService
         public bool DownloadData(string szSql, string szFilePath)
         {
             bool bSucc = false;
+            FileStream fs = null;
+            OracleDataReader dr = null;
 
             try
             {
-                FileStream fs = new FileStream(szFilePath, FileMode.OpenOrCreate, FileAccess.Write);
+                fs = new FileStream(szFilePath, FileMode.Create, FileAccess.Write);
               
                 OracleCommand cmd = new OracleCommand(szSql,oraConnection);
                 if (oraConnection.State == System.Data.ConnectionState.Closed)
                     oraConnection.Open();
-                OracleDataReader dr = cmd.ExecuteReader();
+                dr = cmd.ExecuteReader();
                 OracleLob MyLob = OracleLob.Null;
                 byte[] buffer = new byte[1024000];
                 dr.Read();
@@ -263,6 +266,8 @@ namespace BELVIDEX.RENVETRO.BusinessService
             }
             finally
             {
+                if (dr != null) dr.Close();
+                if (fs != null) fs.Close();
                 oraConnection.Close();
             }
             return bSucc;
@@ -271,16 +276,17 @@ namespace BELVIDEX.RENVETRO.BusinessService
         private OleDbDataReader getOleDataReader(string strSql)
         {
             OleDbDataReader olDr = null;
+            OleDbConnection oleConnection = new OleDbConnection(szOleConn);
             try
             {
 
-                OleDbConnection oleConnection = new OleDbConnection(szOleConn);
                 oleConnection.Open();
                 OleDbCommand olComm = new OleDbCommand(strSql, oleConnection);
                 olDr = olComm.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch (Exception ex)
             {
+                oleConnection.Close();
                 System.Diagnostics.Debug.WriteLine(ex.ToString());
                 throw ex;
             }
@@ -444,6 +450,7 @@ namespace BELVIDEX.RENVETRO.BusinessService
             }
             catch (Exception ex)
             {
+                oraCon.Close();
                 throw ex;
             }
         }

@@ -122,6 +122,7 @@ namespace BELVIDEX.RENVETRO.DBUtility
             catch
             {
                 JsAlert.Alert("数据库连接错误");
+                throw;
             }
 
             return myDataSet.Tables[0];
@@ -145,6 +146,7 @@ namespace BELVIDEX.RENVETRO.DBUtility
             catch
             {
                 JsAlert.Alert("数据库连接错误");
+                throw;
             }
 
             return myDataSet;
