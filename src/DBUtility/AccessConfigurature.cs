@@ -18,7 +18,7 @@ namespace BELVIDEX.RENVETRO.DBUtility
         private GridView gridView;
         private string filePath;
         private List<ArrayList> listArrayList;
-        private string[] congInfo;
+        private string[] confInfo;
         private string[] info = null;
         private string srcTableName = null;
 
@@ -30,9 +30,9 @@ namespace BELVIDEX.RENVETRO.DBUtility
             info = confInfo;
         }
 
-        public AccessConfigurature(string[] congInfo)
+        public AccessConfigurature(string[] confInfo)
         {
-            this.congInfo = congInfo;
+            this.confInfo = confInfo;
         }
 
         /// <summary>
